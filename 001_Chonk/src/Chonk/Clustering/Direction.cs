@@ -1,0 +1,12 @@
+using Utils.Graph;
+
+namespace Clustering
+{
+    internal enum Direction
+    {
+        Up,
+        Right,
+        Down,
+        Left
+    }
+}

@@ -1,0 +1,132 @@
+using System;
+using System.Collections.Generic;
+using System.Diagnostics;
+
+namespace Clustering
+{
+    internal sealed class Pair<T0, T1>
+    {
+        [DebuggerBrowsable(DebuggerBrowsableState.Never)]
+        private readonly T0 first;
+
+        [DebuggerBrowsable(DebuggerBrowsableState.Never)]
+        private readonly T1 second;
+
+        [DebuggerHidden]
+        public override bool Equals(object value)
+        {
+            var other = value as Pair<T0, T1>;
+            return (object)this == (object)other || (other != null && System.Collections.Generic.EqualityComparer<T0>.Default.Equals(first, other.first)) && System.Collections.Generic.EqualityComparer<T1>.Default.Equals(second, other.second);
+        }
+
+        [DebuggerHidden]
+        public override int GetHashCode()
+        {
+            return (unchecked(-1335452891 * -1521134295) + System.Collections.Generic.EqualityComparer<T0>.Default.GetHashCode(first)) * -1521134295 + System.Collections.Generic.EqualityComparer<T1>.Default.GetHashCode(second);
+        }
+
+        [DebuggerHidden]
+        public override string ToString()
+        {
+            var text = Resources.StringTable.GetFirstText();
+            var array = new object[2];
+            int num = 0;
+            T0 first = this.first;
+            array[num] = ((first != null) ? first.ToString() : null);
+            int num2 = 1;
+            T1 second = this.second;
+            array[num2] = ((second != null) ? second.ToString() : null);
+            return string.Format(null, text, array);
+        }
+
+        public T0 ReadFirst()
+        {
+            return first;
+        }
+
+        public T1 ReadSecond()
+        {
+            return second;
+        }
+
+        [DebuggerHidden]
+        public Pair(T0 first, T1 second)
+        {
+            this.first = first;
+            this.second = second;
+        }
+    }
+
+    internal sealed class Couple<T0, T1>
+    {
+        [DebuggerBrowsable(DebuggerBrowsableState.Never)]
+        private readonly T0 left;
+
+        [DebuggerBrowsable(DebuggerBrowsableState.Never)]
+        private readonly T1 right;
+
+        [DebuggerHidden]
+        public override bool Equals(object value)
+        {
+            var other = value as Couple<T0, T1>;
+            return (object)this == (object)other || (other != null && System.Collections.Generic.EqualityComparer<T0>.Default.Equals(left, other.left)) && System.Collections.Generic.EqualityComparer<T1>.Default.Equals(right, other.right);
+        }
+
+        [DebuggerHidden]
+        public override int GetHashCode()
+        {
+            return (unchecked(68735449 * -1521134295) + System.Collections.Generic.EqualityComparer<T0>.Default.GetHashCode(left)) * -1521134295 + System.Collections.Generic.EqualityComparer<T1>.Default.GetHashCode(right);
+        }
+
+        [DebuggerHidden]
+        public override string ToString()
+        {
+            var text = Resources.StringTable.GetSecondText();
+            var array = new object[2];
+            int num = 0;
+            T0 left = this.left;
+            array[num] = ((left != null) ? left.ToString() : null);
+            int num2 = 1;
+            T1 right = this.right;
+            array[num2] = ((right != null) ? right.ToString() : null);
+            return string.Format(null, text, array);
+        }
+
+        public T0 ReadLeft()
+        {
+            return left;
+        }
+
+        public T1 ReadRight()
+        {
+            return right;
+        }
+
+        [DebuggerHidden]
+        public Couple(T0 left, T1 right)
+        {
+            this.left = left;
+            this.right = right;
+        }
+    }
+
+    internal static class CentroidCalculator
+    {
+        internal static Rhino.Geometry.Point3d Centroid(Rhino.Geometry.Point3d[] points)
+        {
+            double num = 0.0;
+            double num2 = 0.0;
+            double num3 = 0.0;
+            foreach (Rhino.Geometry.Point3d point3d in points)
+            {
+                num += point3d.X;
+                num2 += point3d.Y;
+                num3 += point3d.Z;
+            }
+            double num4 = num / points.Length;
+            double num5 = num2 / points.Length;
+            double num6 = num3 / points.Length;
+            return new Rhino.Geometry.Point3d(num4, num5, num6);
+        }
+    }
+}
