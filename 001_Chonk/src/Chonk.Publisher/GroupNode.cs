@@ -9,18 +9,18 @@ namespace Clustering
         private double weight;
         private HashSet<int> members;
 
-        internal int Source { get => source; set => source = value; }
-        internal int Target { get => target; set => target = value; }
-        internal double Weight { get => weight; set => weight = value; }
-        internal HashSet<int> Members { get => members; set => members = value; }
+        internal int Source() => source;
+        internal int Target() => target;
+        internal double Weight() => weight;
+        internal HashSet<int> Members() => members;
 
         public GroupNode(int source, int target, double weight)
         {
-            Source = source;
-            Target = target;
-            Weight = weight;
+            this.source = source;
+            this.target = target;
+            this.weight = weight;
 
-            Members = new HashSet<int>() { source };
+            members = new HashSet<int>() { source };
         }
     }
 }

@@ -8,15 +8,15 @@ namespace Clustering
         private int size;
         private double score;
 
-        internal List<int> Indexes { get => indexes; set => indexes = value; }
-        internal int Size { get => size; set => size = value; }
-        internal double Score { get => score; set => score = value; }
+        internal List<int> Indexes() => indexes;
+        internal int Size() => size;
+        internal double Score() => score;
 
         public IndexCluster(List<int> indexes, int size, double score)
         {
-            Indexes = indexes;
-            Size = size;
-            Score = score;
+            this.indexes = indexes;
+            this.size = size;
+            this.score = score;
         }
     }
 }

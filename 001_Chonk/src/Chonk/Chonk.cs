@@ -12,7 +12,9 @@ namespace Chonk
         Block,
         Hatch,
         Mesh,
-        Unknown
+        Unknown,
+        Line,
+        ThreePointCircle
     }
 }
 

@@ -40,7 +40,7 @@ namespace Chonk.DocumentGeometries
           return new Match();
       }
 
-      return new Match(true);
+      return new Match(true, null);
     }
   }
 }

@@ -105,7 +105,7 @@ namespace Clustering
             search.RunSearch();
             IndexCluster best = search.GetBest();
 
-            return ordered.SelectByIndexes(best.Indexes);
+            return ordered.SelectByIndexes(best.Indexes());
         }
 
         private static UndirectedGraph<ClusterCandidate, Edge> BuildOverlapGraph(List<ClusterCandidate> candidates)

@@ -50,12 +50,12 @@ namespace Chonk.Diff
 
             clusterClassifier.Classify(this.DocumentGeometries, clustersByDescriptor);
 
-            this.ClassifyAsRemoved(clusterClassifier.WhereOnlyExternal());
-            this.ClassifyAsAdded(clusterClassifier.WhereOnlyCurrent());
+            this.ClassifyAsRemoved(clusterClassifier.ClustersWithExternalObject);
+            this.ClassifyAsAdded(clusterClassifier.ClustersWithCurrentObject);
 
-            this.ClassifyOneToOneClusters(clusterClassifier.WhereOneToOne());
+            this.ClassifyOneToOneClusters(clusterClassifier.ClustersWithBothObjects);
 
-            this.SeperateAndClassifyClustersByDescriptorByThreading(clusterClassifier.SeparatedClassifications());
+            this.SeperateAndClassifyClustersByDescriptorByThreading(clusterClassifier.NonMatchingClusters);
 
             this.Diff.UnCheckedInExternal = uncheckedInInitiallyExternal - documentGeometriesExternal.Length;
             this.Diff.UnCheckedInCurrent = uncheckedInInitiallyCurrent - documentGeometriesInternal.Length;
@@ -96,7 +96,7 @@ namespace Chonk.Diff
 
             foreach (var clusterByDescriptorCrossed in clusterOfClustersByDescriptorCrossed)
             {
-                clusterByDescriptorCrossedClassificator.CompareGeometries(clusterByDescriptorCrossed.ExternalGeometries(), clusterByDescriptorCrossed.CurrentGeometries());
+                clusterByDescriptorCrossedClassificator.CompareGeometries(clusterByDescriptorCrossed.ExternalGeometries, clusterByDescriptorCrossed.CurrentGeometries);
             }
         }
 

@@ -25,7 +25,7 @@ namespace Chonk.GroupingByMulti
         {
             this.clusterByDescriptor = clusterByDescriptor;
             transformedDescriptorsPointsOfDocumentGeometries = 
-                this.clusterByDescriptor.Input.TransformedPoints();
+                this.clusterByDescriptor.Input.ExtractPointGroups();
             inputGeometryIndexesAsArray = this.clusterByDescriptor
                 .FilterClusteredIndexes(this.clusterByDescriptor.Input.InputGeometryIndexes)
                 .ToArray();
