@@ -21,6 +21,7 @@ public class App : IExternalApplication
         a.ControlledApplication.DocumentOpened += (sender, e) =>
         {
             var uiApp = new UIApplication(sender as Autodesk.Revit.ApplicationServices.Application);
+            CurrentUIApplication = uiApp;
             var dockablePane = uiApp.GetDockablePane(DockablePaneIdProvider.PaneId);
             if (dockablePane.IsShown())
             {

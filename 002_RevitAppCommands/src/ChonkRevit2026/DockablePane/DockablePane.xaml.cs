@@ -406,15 +406,15 @@ namespace ChonkRevit2026.DockablePane
                             .ToList();
 
                         List<ElementId> inferredIsometricElementIds = diffResult.InferredIsometricallyTransformed
-                            .Select(dt => ConversionElementId.ToElementId(dt.B)).ToList();
+                            .Select(dt => ConversionElementId.ToElementId(dt.TargetId)).ToList();
 
                         // Add elements from A too
                         inferredIsometricElementIds.AddRange(
                             diffResult.InferredIsometricallyTransformed
-                            .Select(dt => ConversionElementId.ToElementId(dt.A)));
+                            .Select(dt => ConversionElementId.ToElementId(dt.SourceId)));
 
                         List<ElementId> inferredScaledElementIds = diffResult.InferredUniformlyScaledTransformed
-                            .Select(dt => ConversionElementId.ToElementId(dt.B)).ToList();
+                            .Select(dt => ConversionElementId.ToElementId(dt.TargetId)).ToList();
 
                         // Highlight the elements
                         HighlightDiffElements(activeView, addedElementIds, removedElementIds,

@@ -1,0 +1,8 @@
+namespace ChonkRevit2026.Settings;
+
+public enum ParameterMatching
+{
+    All,
+    None,
+    SubSet
+}
