@@ -35,7 +35,7 @@ public class ConversionRoom
                 roomGeometry.Select(p => p.Z).Average())
             : new Point3d(0, 0, 0);
         var roomCenter =
-            Utils.ToRhino3dmPoint(new XYZ(center.X, center.Y, center.Z), zOffset);
+            Utils.ToRhino3dmPoint(new XYZ(center.X, center.Y, center.Z));
 
         Point3d[] rhinoPointsArray = { roomCenter };
 
