@@ -8,14 +8,12 @@ namespace Autodesk.Revit.DB
 {
     public enum BuiltInCategory : long
     {
-        INVALID = -1,
         OST_GenericModel = -2000100,
         OST_Walls = -2000101,
         OST_Floors = -2000102,
         OST_Rooms = -2000103,
         OST_RoomSeparationLines = -2000104,
         OST_Levels = -2000105,
-        OST_Views = -2000106,
     }
 
     public class ElementId : IEquatable<ElementId>

@@ -111,17 +111,10 @@ namespace Autodesk.Revit.DB
 
     public class AssemblyInstance : Element
     {
-        private readonly List<ElementId> memberIds;
-
-        private AssemblyInstance(Document document, ICollection<ElementId> memberIds) : base(document)
-        {
-            this.memberIds = memberIds.ToList();
-        }
+        private AssemblyInstance(Document document) : base(document) { }
 
         public static AssemblyInstance Create(Document document, ICollection<ElementId> memberIds, ElementId namingCategoryId) =>
-            new AssemblyInstance(document, memberIds) { Category = document.GetElement(memberIds.First())?.Category };
-
-        public ICollection<ElementId> GetMemberIds() => memberIds;
+            new AssemblyInstance(document) { Category = document.GetElement(memberIds.First())?.Category };
     }
 
     public enum ArrayAnchorMember
@@ -173,15 +166,7 @@ namespace Autodesk.Revit.Creation
 
 namespace Autodesk.Revit.DB.Events
 {
-    public class DocumentOpenedEventArgs : EventArgs
-    {
-        public DocumentOpenedEventArgs(Document document)
-        {
-            Document = document;
-        }
-
-        public Document Document { get; }
-    }
+    public class DocumentOpenedEventArgs : EventArgs { }
 }
 
 namespace Autodesk.Revit.Attributes
