@@ -40,11 +40,6 @@ namespace Utils
             return !source.Any();
         }
 
-        internal static bool None<T>(this IEnumerable<T> source, Func<T, bool> predicate)
-        {
-            return !source.Any(predicate);
-        }
-
         internal static int[] RangeArrayFromCount(int count)
         {
             return RangeFromCount(count).ToArray();
