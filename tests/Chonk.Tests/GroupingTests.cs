@@ -121,6 +121,8 @@ public class GroupingTests
         Assert.True(mesh.EqualsIsometrically(new DocumentGeometryMesh(movedBox, Guid.NewGuid())).Same);
         Assert.False(mesh.EqualsIsometrically(new DocumentGeometryMesh(box.Take(4).ToArray(), Guid.NewGuid())).Same);
         Assert.False(mesh.EqualsIsometrically(brep).Same);
+        Point3d[] tetra = [new(0, 0, 0), new(1, 0, 0), new(0, 1, 0), new(0, 0, 1), new(1, 1, 1)];
+        Assert.False(new DocumentGeometryMesh(tetra, Guid.NewGuid()).EqualsIsometrically(new DocumentGeometryMesh([.. tetra[..4], new(1, 1, -1)], Guid.NewGuid())).Same);
     }
 
     [Fact]

@@ -514,6 +514,14 @@ namespace
                                         ],
                                     absoluteTolerance))
                         {
+                            // the earlier points matched unmirrored, so they must match mirrored too
+                            for (var j = 0; j < i; j++)
+                            {
+                                if (!Common.EqualDoubles(descriptor1[j * CoordinatesPerPoint + 2], -descriptor2[j * CoordinatesPerPoint + 2], absoluteTolerance))
+                                {
+                                    return new Match();
+                                }
+                            }
                             mirrored = true;
                         }
                         else
