@@ -48,6 +48,8 @@ public class ConversionTests
         Assert.Equal(P(5, 5, 0), circle.DescriptorPoints[0]);
         Assert.Equal(1, circle.DescriptorPoints[2].DistanceTo(P(5, 5, 0)), 9);
         Assert.True(IsCurveOf(circle, GeometryType.ThreePointCircle, true));
+        Assert.True(circle.EqualsIsometrically(ConversionWall.DocumentGeometry(WallOn(new Arc(new XYZ(0, 0, 0), 1, 1, 1 + 2 * Math.PI, XYZ.BasisX, XYZ.BasisY)))).Same);
+        Assert.False(circle.EqualsIsometrically(ConversionWall.DocumentGeometry(WallOn(new Arc(new XYZ(0, 0, 0), 2, 0, 2 * Math.PI, XYZ.BasisX, XYZ.BasisY)))).Same);
     }
 
     [Fact]

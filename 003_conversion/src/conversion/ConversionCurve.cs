@@ -48,7 +48,7 @@ public static class ConversionCurve
             {
                 var arc = (Arc)c;
                 XYZ[] circlePoints = { arc.Center, arc.GetEndPoint(0), null };
-                var middleParameter = (arc.GetEndParameter(0) + arc.GetEndParameter(1)) / 3; ;
+                var middleParameter = 1.0 / 3; // normalized: a third of the way round, so the three points are not in line
                 circlePoints[2] = arc.Evaluate(middleParameter, true);
 
                 geometry = new DocumentGeometryCurve(
