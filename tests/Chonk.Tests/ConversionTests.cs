@@ -121,6 +121,8 @@ public class ConversionTests
 
         Assert.Equal([P(1, 1, -2), P(1, 6, -2)], curve.DescriptorPoints);
         Assert.Equal(ConversionElementId.ToGuid(separation.Id), curve.Id);
+        var curved = ConversionRoomSeparationCurve.DocumentGeometry(new ModelCurve(doc, new Arc(new XYZ(0, 0, 0), 2, 0, Math.PI / 2, XYZ.BasisX, XYZ.BasisY)));
+        Assert.True(IsCurveOf(curved, GeometryType.Arc, true));
     }
 
     [Fact]

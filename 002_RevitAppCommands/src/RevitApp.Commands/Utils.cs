@@ -56,7 +56,7 @@ internal static class Utils
             {
                 docGeoms = ConversionFloor.DocumentGeometry(floor, zOffset);
             }
-            else if (elem is ModelLine mc)
+            else if (elem is ModelCurve mc)
             {
                 docGeoms = ConversionRoomSeparationCurve.DocumentGeometry(mc, zOffset);
             }
@@ -115,9 +115,7 @@ internal static class Utils
             var planeNormal = new XYZ(verticalVectorAtTransform.Y * -1, verticalVectorAtTransform.X, 0).Normalize();
 
             var planeToMirror = Plane.CreateByNormalAndOrigin(planeNormal, revitTransform.Origin);
-            ElementTransformUtils.MirrorElement(doc, elementId, planeToMirror);
-
-            doc.Delete(elementId);
+            ElementTransformUtils.MirrorElements(doc, new List<ElementId> { elementId }, planeToMirror, false);
         }
     }
 }

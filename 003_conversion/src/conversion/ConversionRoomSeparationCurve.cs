@@ -7,7 +7,7 @@ namespace ConverterRevit;
 
 public class ConversionRoomSeparationCurve
 {
-    public static IDocumentGeometry DocumentGeometry(ModelLine modelLine, double zOffset = 0)
+    public static IDocumentGeometry DocumentGeometry(ModelCurve modelLine, double zOffset = 0)
     {
         var idModelLine = ConversionElementId.ToGuid(modelLine.Id);
 

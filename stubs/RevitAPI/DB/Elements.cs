@@ -85,6 +85,7 @@ namespace Autodesk.Revit.DB
 
         public ElementId Id { get; private set; }
         public Document Document { get; }
+        public bool IsValidObject => Document.GetElement(Id) == this;
         public virtual string Name { get; set; } = "";
         public Category Category { get; set; }
         public Location Location { get; set; }

@@ -139,8 +139,8 @@ namespace Autodesk.Revit.DB
 
         public static void RotateElement(Document document, ElementId elementId, Line axis, double angle) { }
 
-        /// <summary>Mirrors a copy of the element; the stand-in's copy keeps the original's geometry.</summary>
-        public static void MirrorElement(Document document, ElementId elementId, Plane plane) => document.GetElement(elementId).Copy();
+        /// <summary>Mirrors the elements in place (the add-in makes no mirrored copies, so there are no new ids); the stand-in leaves the geometry as it is.</summary>
+        public static IList<ElementId> MirrorElements(Document document, ICollection<ElementId> elementIds, Plane plane, bool mirrorCopies) => new List<ElementId>();
 
         public static ICollection<ElementId> CopyElement(Document document, ElementId elementId, XYZ translation) =>
             new List<ElementId> { document.GetElement(elementId).Copy().Id };

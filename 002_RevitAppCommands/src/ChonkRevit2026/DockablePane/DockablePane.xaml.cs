@@ -120,8 +120,12 @@ namespace ChonkRevit2026.DockablePane
                     ClearHighlightsButton.IsEnabled = false;
                 });
 
-                // Clear the highlighted IDs list since they're from the old view
-                comparisonHighlightedIds.Clear();
+                // Clear the highlights from the old view, where their overrides are; lastActiveView stays that view till then
+                if (comparisonHighlightedIds.Count > 0)
+                {
+                    clearHighlightsEvent.Raise();
+                    return;
+                }
             }
 
             lastActiveView = currentView;
@@ -341,7 +345,7 @@ namespace ChonkRevit2026.DockablePane
             try
             {
                 Document doc = uiApp.ActiveUIDocument.Document;
-                View activeView = doc.ActiveView; // Store reference before transaction
+                View activeView = lastActiveView?.IsValidObject == true ? lastActiveView : doc.ActiveView; // The view the highlights were set in; store reference before transaction
 
                 using (Transaction trans = new Transaction(doc, "Clear Highlights"))
                 {
@@ -352,6 +356,7 @@ namespace ChonkRevit2026.DockablePane
 
                     trans.Commit();
                 } // Transaction disposes here
+                lastActiveView = doc.ActiveView;
 
                 // After transaction completes, update UI
                 UpdateUI("Highlights cleared.");
@@ -378,9 +383,6 @@ namespace ChonkRevit2026.DockablePane
                 Document doc = uiApp.ActiveUIDocument.Document;
                 View activeView = doc.ActiveView;
 
-                // Store the current view
-                this.lastActiveView = activeView;
-
                 // Create filter for transferable element categories
                 FilterByCategory filter = new FilterByCategory(Utils.supportedCategories);
 
@@ -390,8 +392,11 @@ namespace ChonkRevit2026.DockablePane
 
                     try
                     {
-                        // Clear any previous comparison highlights
-                        ClearComparisonHighlights(activeView);
+                        // Clear any previous comparison highlights, in the view they were set in
+                        ClearComparisonHighlights(lastActiveView?.IsValidObject == true ? lastActiveView : activeView);
+
+                        // Store the current view
+                        this.lastActiveView = activeView;
 
                         // Create the diff between the two levels
                         Diff diffResult = CreateDiff(doc, filter);

@@ -23,6 +23,7 @@ public class TogglePane : IExternalCommand
             return Result.Succeeded;
         }
 
+        pane.Show();
         App.ShowFeedback(uiApp, "Open Window", "The Chonk pane is open.");
         return Result.Succeeded;
     }
