@@ -1,7 +1,6 @@
 using Chonk.DocumentGeometries;
 using Rhino.Geometry;
 using System;
-using System.CodeDom;
 using System.Collections.Generic;
 using System.Linq;
 using Utils.Graph;
@@ -20,19 +19,17 @@ namespace Clustering
 
 		internal void RunSearch()
 		{
-			List<int> list = Enumerable.Range(0, this.graph.Nodes.Count).ToList<int>();
-			for (int i = 0; i < list.Count; i++)
+			for (int i = 0; i < this.graph.Nodes.Count; i++)
 			{
-				int num = list[i];
-				this.SearchFrom(num);
+				this.SearchFrom(i);
 			}
 		}
 
 		private TreeNode<GroupNode> SearchFrom(int index)
 		{
-			GroupNode nodeData1 = new GroupNode(index, this.graph.Nodes[index].GetEdges().Count, this.graph.Nodes[index].GetLength());
-			nodeData1.Members().UnionWith(this.lookup[index]);
-			TreeNode<GroupNode> treeNode = new TreeNode<GroupNode>(nodeData1);
+			GroupNode nodeData = new GroupNode(index, this.graph.Nodes[index].GetEdges().Count, this.graph.Nodes[index].GetLength());
+			nodeData.Members().UnionWith(this.lookup[index]);
+			TreeNode<GroupNode> treeNode = new TreeNode<GroupNode>(nodeData);
 			this.path.Add(index);
 			this.Expand(treeNode);
 			return treeNode;
@@ -41,75 +38,64 @@ namespace Clustering
 		private void Expand(TreeNode<GroupNode> node)
 		{
 			this.UpdateBest(node);
-			bool flag = node.Value.Target() == this.targetCount;
-			if (flag)
+			if (node.Value.Target() == this.targetCount)
 			{
 				this.Backtrack();
 			}
 			else
 			{
-				bool flag2 = this.path.Count == this.maxPathLength;
-				if (flag2)
+				if (this.path.Count == this.maxPathLength)
 				{
 					this.Backtrack();
 				}
 				else
 				{
-					bool flag3 = !this.CanReachBest(node);
-					if (flag3)
+					if (!this.CanReachBest(node))
 					{
 						this.Backtrack();
 					}
 					else
 					{
-						IEnumerable<int> enumerable = Enumerable.Except<int>(Enumerable.Range(node.Value.Source() + 1, this.graph.Nodes.Count - (node.Value.Source() + 1)), node.Value.Members());
-						bool flag4 = enumerable.None<int>();
-						if (flag4)
+						IEnumerable<int> candidates = Enumerable.Range(node.Value.Source() + 1, this.graph.Nodes.Count - (node.Value.Source() + 1)).Except(node.Value.Members());
+						if (candidates.None())
 						{
 							this.Backtrack();
 						}
 						else
 						{
-							bool flag5 = !this.firstPass;
-							if (flag5)
+							if (!this.firstPass)
 							{
 								int requiredCount = this.graph.Nodes[this.GetBest().Indexes()[this.path.Count]].GetEdges().Count;
-								Func<int, bool> func = (int i) => this.graph.Nodes[i].GetEdges().Count == requiredCount;
-								enumerable = Enumerable.Where<int>(enumerable, func);
-								bool flag6 = enumerable.None<int>();
-								if (flag6)
+								candidates = candidates.Where(i => this.graph.Nodes[i].GetEdges().Count == requiredCount);
+								if (candidates.None())
 								{
 									this.Backtrack();
 									return;
 								}
 							}
-							int num = this.maxPathLength - this.path.Count;
-							num = Math.Min(num, this.graph.Nodes.Count - (node.Value.Source() + 1));
-							IEnumerable<int> enumerable2 = Enumerable.Take<int>(enumerable, Math.Min(num, enumerable.Count<int>()));
-							IEnumerable<ClusterCandidate> enumerable3 = this.graph.Nodes.SelectByIndexes(enumerable2);
-							int num2 = Enumerable.Max<ClusterCandidate>(enumerable3, (ClusterCandidate obj) => obj.GetEdges().Count);
-							Func<int, bool> func2 = (int i) => this.graph.Nodes[i].GetEdges().Count == num2;
+							int remainingCount = this.maxPathLength - this.path.Count;
+							remainingCount = Math.Min(remainingCount, this.graph.Nodes.Count - (node.Value.Source() + 1));
+							IEnumerable<int> reachable = candidates.Take(Math.Min(remainingCount, candidates.Count()));
+							int edgeCount = this.graph.Nodes.SelectByIndexes(reachable).Max(candidate => candidate.GetEdges().Count);
 
-							enumerable2 = Enumerable.Where<int>(enumerable2, func2);
+							reachable = reachable.Where(i => this.graph.Nodes[i].GetEdges().Count == edgeCount);
 
-							bool flag7 = enumerable2.None<int>();
-							if (flag7)
+							if (reachable.None())
 							{
 								this.Backtrack();
 							}
 							else
 							{
-								foreach (int num3 in enumerable2)
+								foreach (int candidate in reachable)
 								{
-									GroupNode nodeData = new GroupNode(num3, this.graph.Nodes[num3].GetEdges().Count + node.Value.Target(), this.graph.Nodes[num3].GetLength() + node.Value.Weight());
+									GroupNode nodeData = new GroupNode(candidate, this.graph.Nodes[candidate].GetEdges().Count + node.Value.Target(), this.graph.Nodes[candidate].GetLength() + node.Value.Weight());
 									nodeData.Members().UnionWith(node.Value.Members());
-									nodeData.Members().UnionWith(this.lookup[num3]);
+									nodeData.Members().UnionWith(this.lookup[candidate]);
 									TreeNode<GroupNode> treeNode = new TreeNode<GroupNode>(nodeData);
-									bool flag8 = treeNode.Value.Target() <= this.targetCount;
-									if (flag8)
+									if (treeNode.Value.Target() <= this.targetCount)
 									{
 										node.AddChild(treeNode);
-										this.path.Add(num3);
+										this.path.Add(candidate);
 										this.Expand(treeNode);
 									}
 								}
@@ -123,10 +109,9 @@ namespace Clustering
 
 		private void Backtrack()
 		{
-			bool flag = this.firstPass;
-			if (flag)
+			if (this.firstPass)
 			{
-				this.firstPath = Enumerable.Select<int, int>(this.path, (int index) => index).ToList<int>();
+				this.firstPath = this.path.ToList();
 				this.targetCount = this.GetBest().Size();
 				this.maxPathLength = this.path.Count;
 				this.firstPass = false;
@@ -136,39 +121,34 @@ namespace Clustering
 
 		private bool CanReachBest(TreeNode<GroupNode> node)
 		{
-			int num = this.maxPathLength - this.path.Count;
-			num = Math.Min(num, this.graph.Nodes.Count - (node.Value.Source() + 1));
-			IEnumerable<int> value = Enumerable.Range(node.Value.Source() + 1, num);
-			int num2 = Enumerable.Sum<ClusterCandidate>(this.graph.Nodes.SelectByIndexes(value), (ClusterCandidate obj) => obj.GetEdges().Count);
-			return node.Value.Target() + num2 >= this.GetBest().Size();
+			int remainingCount = this.maxPathLength - this.path.Count;
+			remainingCount = Math.Min(remainingCount, this.graph.Nodes.Count - (node.Value.Source() + 1));
+			IEnumerable<int> reachable = Enumerable.Range(node.Value.Source() + 1, remainingCount);
+			int edgeCount = this.graph.Nodes.SelectByIndexes(reachable).Sum(candidate => candidate.GetEdges().Count);
+			return node.Value.Target() + edgeCount >= this.GetBest().Size();
 		}
 
 		private void UpdateBest(TreeNode<GroupNode> node)
 		{
-			IndexCluster nodeValue = new IndexCluster(Enumerable.Select<int, int>(this.path, (int obj) => obj).ToList<int>(), node.Value.Target(), node.Value.Weight());
-			bool flag = this.GetBest() == null;
-			if (flag)
+			IndexCluster nodeValue = new IndexCluster(this.path.ToList(), node.Value.Target(), node.Value.Weight());
+			if (this.GetBest() == null)
 			{
 				this.SetBest(nodeValue);
 			}
 			else
 			{
-				bool flag2 = this.firstPass;
-				if (flag2)
+				if (this.firstPass)
 				{
-					bool flag3 = node.Value.Target() > this.GetBest().Size();
-					if (flag3)
+					if (node.Value.Target() > this.GetBest().Size())
 					{
 						this.SetBest(nodeValue);
 					}
 				}
 				else
 				{
-					bool flag4 = node.Value.Target() == this.GetBest().Size();
-					if (flag4)
+					if (node.Value.Target() == this.GetBest().Size())
 					{
-						bool flag5 = node.Value.Weight() < this.GetBest().Score();
-						if (flag5)
+						if (node.Value.Weight() < this.GetBest().Score())
 						{
 							this.SetBest(nodeValue);
 						}
@@ -199,7 +179,7 @@ namespace Clustering
 
 		private List<int> path = new List<int>();
 
-		private int maxPathLength = 2147483647;
+		private int maxPathLength = int.MaxValue;
 
 		private IndexCluster best;
 	}

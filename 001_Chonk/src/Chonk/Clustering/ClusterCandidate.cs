@@ -54,26 +54,19 @@ namespace Clustering
 
 		internal bool OverlapsWith(ClusterCandidate other)
 		{
-			HashSet<int> hashSet = (from p in this.GetEdges()
+			HashSet<int> sources = (from p in this.GetEdges()
 									select p.From).ToHashSet<int>();
-			HashSet<int> hashSet2 = (from p in other.GetEdges()
+			HashSet<int> otherSources = (from p in other.GetEdges()
 									 select p.From).ToHashSet<int>();
-			bool flag = hashSet.Overlaps(hashSet2);
-			bool result;
-			if (flag)
+			if (sources.Overlaps(otherSources))
 			{
-				result = true;
+				return true;
 			}
-			else
-			{
-				HashSet<int> hashSet3 = (from p in this.GetEdges()
-										 select p.To).ToHashSet<int>();
-				HashSet<int> hashSet4 = (from p in other.GetEdges()
-										 select p.To).ToHashSet<int>();
-				bool flag2 = hashSet3.Overlaps(hashSet4);
-				result = flag2;
-			}
-			return result;
+			HashSet<int> targets = (from p in this.GetEdges()
+									 select p.To).ToHashSet<int>();
+			HashSet<int> otherTargets = (from p in other.GetEdges()
+									 select p.To).ToHashSet<int>();
+			return targets.Overlaps(otherTargets);
 		}
 
 		internal void MeasureLength(List<IDocumentGeometry> sources, List<IDocumentGeometry> targets)

@@ -1,7 +1,6 @@
 using Chonk.DocumentGeometries;
 using Rhino.Geometry;
 using System;
-using System.CodeDom;
 using System.Collections.Generic;
 using System.Linq;
 using Utils.Graph;
@@ -21,19 +20,17 @@ namespace Clustering
 
 		internal void RunSearch()
 		{
-			List<int> list = Enumerable.Range(0, this.graph.Nodes.Count).ToList<int>();
-			for (int i = 0; i < list.Count; i++)
+			for (int i = 0; i < this.graph.Nodes.Count; i++)
 			{
-				int num = list[i];
-				this.SearchFrom(num);
+				this.SearchFrom(i);
 			}
 		}
 
 		private TreeNode<GroupNode> SearchFrom(int index)
 		{
-			GroupNode nodeData1 = new GroupNode(index, this.graph.Nodes[index].GetEdges().Count, this.graph.Nodes[index].GetLength());
-			nodeData1.Members().UnionWith(this.lookup[index]);
-			TreeNode<GroupNode> treeNode = new TreeNode<GroupNode>(nodeData1);
+			GroupNode nodeData = new GroupNode(index, this.graph.Nodes[index].GetEdges().Count, this.graph.Nodes[index].GetLength());
+			nodeData.Members().UnionWith(this.lookup[index]);
+			TreeNode<GroupNode> treeNode = new TreeNode<GroupNode>(nodeData);
 			this.path.Add(index);
 			this.Expand(treeNode);
 			return treeNode;
@@ -42,55 +39,49 @@ namespace Clustering
 		private void Expand(TreeNode<GroupNode> node)
 		{
 			this.UpdateBest(node);
-			bool flag = node.Value.Target() == this.targetCount;
-			if (flag)
+			if (node.Value.Target() == this.targetCount)
 			{
 				this.maxPathLength = Math.Min(this.maxPathLength, this.path.Count);
 			}
-			bool flag2 = node.Value.Target() == this.targetCount;
-			if (flag2)
+			if (node.Value.Target() == this.targetCount)
 			{
 				this.path.RemoveLast<int>();
 			}
 			else
 			{
-				bool flag3 = this.path.Count == this.maxPathLength;
-				if (flag3)
+				if (this.path.Count == this.maxPathLength)
 				{
 					this.path.RemoveLast<int>();
 				}
 				else
 				{
-					bool flag4 = !this.CanReachBest(node);
-					if (flag4)
+					if (!this.CanReachBest(node))
 					{
 						this.path.RemoveLast<int>();
 					}
 					else
 					{
-						IEnumerable<int> enumerable = Enumerable.Except<int>(Enumerable.Range(node.Value.Source() + 1, this.graph.Nodes.Count - (node.Value.Source() + 1)), node.Value.Members());
-						int num = this.maxPathLength - this.path.Count;
-						num = Math.Min(num, this.graph.Nodes.Count - (node.Value.Source() + 1));
-						IEnumerable<int> enumerable2 = enumerable.Take(Math.Min(num, enumerable.Count<int>()));
-						int num2 = Enumerable.Sum<ClusterCandidate>(this.graph.Nodes.SelectByIndexes(enumerable2), (ClusterCandidate obj) => obj.GetEdges().Count);
-						bool flag5 = node.Value.Target() + num2 < this.GetBest().Size();
-						if (flag5)
+						IEnumerable<int> candidates = Enumerable.Range(node.Value.Source() + 1, this.graph.Nodes.Count - (node.Value.Source() + 1)).Except(node.Value.Members());
+						int remainingCount = this.maxPathLength - this.path.Count;
+						remainingCount = Math.Min(remainingCount, this.graph.Nodes.Count - (node.Value.Source() + 1));
+						IEnumerable<int> reachable = candidates.Take(Math.Min(remainingCount, candidates.Count()));
+						int edgeCount = this.graph.Nodes.SelectByIndexes(reachable).Sum(candidate => candidate.GetEdges().Count);
+						if (node.Value.Target() + edgeCount < this.GetBest().Size())
 						{
 							this.path.RemoveLast<int>();
 						}
 						else
 						{
-							foreach (int num3 in enumerable)
+							foreach (int candidate in candidates)
 							{
-								GroupNode nodeData = new GroupNode(num3, this.graph.Nodes[num3].GetEdges().Count + node.Value.Target(), this.graph.Nodes[num3].GetLength() + node.Value.Weight());
+								GroupNode nodeData = new GroupNode(candidate, this.graph.Nodes[candidate].GetEdges().Count + node.Value.Target(), this.graph.Nodes[candidate].GetLength() + node.Value.Weight());
 								nodeData.Members().UnionWith(node.Value.Members());
-								nodeData.Members().UnionWith(this.lookup[num3]);
+								nodeData.Members().UnionWith(this.lookup[candidate]);
 								TreeNode<GroupNode> treeNode = new TreeNode<GroupNode>(nodeData);
-								bool flag6 = treeNode.Value.Target() <= this.targetCount;
-								if (flag6)
+								if (treeNode.Value.Target() <= this.targetCount)
 								{
 									node.AddChild(treeNode);
-									this.path.Add(num3);
+									this.path.Add(candidate);
 									this.Expand(treeNode);
 								}
 							}
@@ -103,42 +94,37 @@ namespace Clustering
 
 		private bool CanReachBest(TreeNode<GroupNode> node)
 		{
-			int num = this.maxPathLength - this.path.Count;
-			num = Math.Min(num, this.graph.Nodes.Count - (node.Value.Source() + 1));
-			IEnumerable<int> value = Enumerable.Range(node.Value.Source() + 1, num);
-			int num2 = Enumerable.Sum<ClusterCandidate>(this.graph.Nodes.SelectByIndexes(value), (ClusterCandidate obj) => obj.GetEdges().Count);
-			return node.Value.Target() + num2 >= this.GetBest().Size();
+			int remainingCount = this.maxPathLength - this.path.Count;
+			remainingCount = Math.Min(remainingCount, this.graph.Nodes.Count - (node.Value.Source() + 1));
+			IEnumerable<int> reachable = Enumerable.Range(node.Value.Source() + 1, remainingCount);
+			int edgeCount = this.graph.Nodes.SelectByIndexes(reachable).Sum(candidate => candidate.GetEdges().Count);
+			return node.Value.Target() + edgeCount >= this.GetBest().Size();
 		}
 
 		private void UpdateBest(TreeNode<GroupNode> node)
 		{
-			IndexCluster nodeValue = new IndexCluster(Enumerable.Select<int, int>(this.path, (int obj) => obj).ToList<int>(), node.Value.Target(), node.Value.Weight());
-			bool flag = this.GetBest() == null;
-			if (flag)
+			IndexCluster nodeValue = new IndexCluster(this.path.ToList(), node.Value.Target(), node.Value.Weight());
+			if (this.GetBest() == null)
 			{
 				this.SetBest(nodeValue);
 			}
 			else
 			{
-				bool flag2 = node.Value.Target() > this.GetBest().Size();
-				if (flag2)
+				if (node.Value.Target() > this.GetBest().Size())
 				{
 					this.SetBest(nodeValue);
 				}
 				else
 				{
-					bool flag3 = node.Value.Target() == this.GetBest().Size();
-					if (flag3)
+					if (node.Value.Target() == this.GetBest().Size())
 					{
-						bool flag4 = this.path.Count < this.GetBest().Indexes().Count;
-						if (flag4)
+						if (this.path.Count < this.GetBest().Indexes().Count)
 						{
 							this.SetBest(nodeValue);
 						}
 						else
 						{
-							bool flag5 = this.path.Count == this.GetBest().Indexes().Count && node.Value.Weight() < this.GetBest().Score();
-							if (flag5)
+							if (this.path.Count == this.GetBest().Indexes().Count && node.Value.Weight() < this.GetBest().Score())
 							{
 								this.SetBest(nodeValue);
 							}
@@ -166,7 +152,7 @@ namespace Clustering
 
 		private List<int> path = new List<int>();
 
-		private int maxPathLength = 2147483647;
+		private int maxPathLength = int.MaxValue;
 
 		private IndexCluster best;
 	}

@@ -58,14 +58,14 @@ namespace Chonk.Search
         {
             Cluster2 firstPath = info.GetClusters().First();
             int firstSimilarIndex = compDocs[firstPath.GetClusterId()].GetIndexes()[0];
-            List<int> pathNodes = ((Graph<GeometryIndex, EnrichedEdge<SearchEdge>>) objectGraph.Graph).Edges[firstSimilarIndex].NodeIndices().ToList();
+            List<int> pathNodes = objectGraph.Graph.Edges[firstSimilarIndex].NodeIndices().ToList();
             for (var i = 1; i < info.GetClusters().Count; i++)
             {
                 Cluster2 path = info.GetClusters()[i];
                 SelectionState compDoc = compDocs[path.GetClusterId()];
                 int similarDocIndex = path.GetMemberIndexes()[0];
                 int similarEdgesIndex = compDoc.GetIndexes()[similarDocIndex];
-                var newNodes = ((Graph<GeometryIndex, EnrichedEdge<SearchEdge>>) objectGraph.Graph).Edges[similarEdgesIndex].NodeIndices().Except(pathNodes);
+                var newNodes = objectGraph.Graph.Edges[similarEdgesIndex].NodeIndices().Except(pathNodes);
                 pathNodes.AddRange(newNodes);
             }
             return pathNodes;
@@ -95,7 +95,7 @@ namespace Chonk.Search
         private IEnumerable<Guid> FindProposal(ClusterGroup info)
         {
             List<int> indexes = GetPathNodes(info);
-            return Common.SelectByIndexes(((Graph<GeometryIndex, EnrichedEdge<SearchEdge>>) objectGraph.Graph).Nodes, indexes)
+            return Common.SelectByIndexes(objectGraph.Graph.Nodes, indexes)
                 .Select(x => x.GetGeometry().Id);
         }
 
@@ -109,7 +109,7 @@ namespace Chonk.Search
             {
                 Cluster2 path = info.GetClusters()[pathIndex];
                 SelectionState compDoc = compDocs[path.GetClusterId()];
-                IEnumerable<EnrichedEdge<SearchEdge>> fatherEdges = Common.SelectByIndexes(((Graph<GeometryIndex, EnrichedEdge<SearchEdge>>) objectGraph.Graph).Edges, compDoc.GetIndexes());
+                IEnumerable<EnrichedEdge<SearchEdge>> fatherEdges = Common.SelectByIndexes(objectGraph.Graph.Edges, compDoc.GetIndexes());
                 pathFound = false;
                 for (int candidateIndex = originatorIndex + 1; candidateIndex < compDocs.Length; candidateIndex++)
                 {
@@ -172,7 +172,7 @@ namespace Chonk.Search
                     indexes.Add(infoEdgesAtIndex[j].NodeIndices().Except(indexes).First());
                 }
                 indexes.Add(candidateEdges[i].NodeIndices().Except(indexes).First());
-                IEnumerable<Point3d> points = Common.SelectByIndexes(((Graph<GeometryIndex, EnrichedEdge<SearchEdge>>) objectGraph.Graph).Nodes, indexes)
+                IEnumerable<Point3d> points = Common.SelectByIndexes(objectGraph.Graph.Nodes, indexes)
                     .SelectMany(x => x.GetGeometry().DescriptorPoints);
                 double[] distancesToCenter = DistanceCalculator.ComputeDistances(points.ToArray());
                 if (i == 0)
@@ -191,7 +191,7 @@ namespace Chonk.Search
         {
             SelectionState doc = compDocs[edgeIndex];
             return fromIndexes.Select(x => doc.GetIndexes()[x])
-                .Select(x => ((Graph<GeometryIndex, EnrichedEdge<SearchEdge>>) objectGraph.Graph).Edges[x]).ToArray();
+                .Select(x => objectGraph.Graph.Edges[x]).ToArray();
         }
 
         private int[] ComputePathSwitches(SelectionState destination, SelectionState origin, Cluster2 pathToConnect)
@@ -200,8 +200,8 @@ namespace Chonk.Search
             for (int i = 0; i < origin.GetIndexes().Length; i++)
             {
                 int searchIndex = origin.GetIndexes()[pathToConnect.GetMemberIndexes()[i]];
-                EnrichedEdge<SearchEdge> originEdge = ((Graph<GeometryIndex, EnrichedEdge<SearchEdge>>) objectGraph.Graph).Edges[searchIndex];
-                int destinationSwitch = Common.FindIndex(destination.GetIndexes(), x => ((Graph<GeometryIndex, EnrichedEdge<SearchEdge>>) objectGraph.Graph).Edges[x].Connects(originEdge));
+                EnrichedEdge<SearchEdge> originEdge = objectGraph.Graph.Edges[searchIndex];
+                int destinationSwitch = Common.FindIndex(destination.GetIndexes(), x => objectGraph.Graph.Edges[x].Connects(originEdge));
                 pathSwitches[i] = destinationSwitch;
             }
             return pathSwitches;
@@ -209,13 +209,13 @@ namespace Chonk.Search
 
         private HashSet<int> GetTargetIndexes(IEnumerable<int> edgeIndexes)
         {
-            return Common.SelectByIndexes(((Graph<GeometryIndex, EnrichedEdge<SearchEdge>>) objectGraph.Graph).Edges, edgeIndexes)
+            return Common.SelectByIndexes(objectGraph.Graph.Edges, edgeIndexes)
                 .SelectMany(edge => edge.NodeIndices()).ToHashSet();
         }
 
         private SelectionState[] GetCompatibleDocuments()
         {
-            SelectionState[] compDocs = ((Graph<GeometryIndex, EnrichedEdge<SearchEdge>>) objectGraph.Graph).Edges
+            SelectionState[] compDocs = objectGraph.Graph.Edges
                 .Select((edge, index) => new Couple<EnrichedEdge<SearchEdge>, int>(edge, index))
                 .GroupBy(x => x.ReadLeft().Data.Component)
                 .Select(x => x.Select(y => y.ReadRight()).ToArray())
@@ -232,18 +232,18 @@ namespace Chonk.Search
 
         private void ComputeSwitches(SelectionState docInfo)
         {
-            var edge = ((Graph<GeometryIndex, EnrichedEdge<SearchEdge>>) objectGraph.Graph).Edges[docInfo.GetIndexes()[0]];
+            var edge = objectGraph.Graph.Edges[docInfo.GetIndexes()[0]];
             var similarGeometries = ShapeBuilder.GetDescriptorPointGroups(Common
-                .SelectByIndexes(((Graph<GeometryIndex, EnrichedEdge<SearchEdge>>) objectGraph.Graph).Nodes, edge.NodeIndices())
+                .SelectByIndexes(objectGraph.Graph.Nodes, edge.NodeIndices())
                 .Select(nodeIndex => nodeIndex.GetGeometry())
                 .ToArray());
             bool[] switches = new bool[docInfo.GetIndexes().Length];
             switches[0] = false;
             for (int i = 1; i < docInfo.GetIndexes().Length; i++)
             {
-                EnrichedEdge<SearchEdge> anotherEdge = ((Graph<GeometryIndex, EnrichedEdge<SearchEdge>>) objectGraph.Graph).Edges[docInfo.GetIndexes()[i]];
+                EnrichedEdge<SearchEdge> anotherEdge = objectGraph.Graph.Edges[docInfo.GetIndexes()[i]];
                 Point3d[][] anotherGeometries = ShapeBuilder.GetDescriptorPointGroups(Common
-                    .SelectByIndexes(((Graph<GeometryIndex, EnrichedEdge<SearchEdge>>) objectGraph.Graph).Nodes, anotherEdge.NodeIndices())
+                    .SelectByIndexes(objectGraph.Graph.Nodes, anotherEdge.NodeIndices())
                     .Select(nodeIndex => nodeIndex.GetGeometry())
                     .ToArray());
 
@@ -270,7 +270,7 @@ namespace Chonk.Search
         {
             IEnumerable<int> edgeIndexes = info.GetClusters().Select(x => x.GetClusterId());
             IEnumerable<int> nodeIndexes = Common.SelectByIndexes(compDocs, edgeIndexes).SelectMany(x => x.GetIndexes());
-            int count = ((Graph<GeometryIndex, EnrichedEdge<SearchEdge>>) objectGraph.Graph).NodesInEdgesByIndexes(nodeIndexes).ToHashSet().Count;
+            int count = objectGraph.Graph.NodesInEdgesByIndexes(nodeIndexes).ToHashSet().Count;
             return count;
         }
 
@@ -281,7 +281,7 @@ namespace Chonk.Search
 
         private EnrichedEdge<SearchEdge> GetEdge(int index)
         {
-            return ((Graph<GeometryIndex, EnrichedEdge<SearchEdge>>) objectGraph.Graph).Edges[index];
+            return objectGraph.Graph.Edges[index];
         }
 
         private EnrichedEdge<SearchEdge>[] GetEdges(Cluster2 pathInfo)
