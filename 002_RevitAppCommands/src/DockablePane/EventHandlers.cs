@@ -1,4 +1,3 @@
-using System.Runtime.CompilerServices;
 using Autodesk.Revit.UI;
 using ChonkRevit2026.Settings;
 using ChonkRevit2026.Commands;

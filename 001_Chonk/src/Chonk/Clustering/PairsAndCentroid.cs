@@ -16,7 +16,7 @@ namespace Clustering
         public override bool Equals(object value)
         {
             var other = value as Pair<T0, T1>;
-            return (object)this == (object)other || (other != null && System.Collections.Generic.EqualityComparer<T0>.Default.Equals(first, other.first)) && System.Collections.Generic.EqualityComparer<T1>.Default.Equals(second, other.second);
+            return this == other || (other != null && System.Collections.Generic.EqualityComparer<T0>.Default.Equals(first, other.first)) && System.Collections.Generic.EqualityComparer<T1>.Default.Equals(second, other.second);
         }
 
         [DebuggerHidden]
@@ -28,15 +28,7 @@ namespace Clustering
         [DebuggerHidden]
         public override string ToString()
         {
-            var text = Resources.StringTable.GetFirstText();
-            var array = new object[2];
-            int num = 0;
-            T0 first = this.first;
-            array[num] = ((first != null) ? first.ToString() : null);
-            int num2 = 1;
-            T1 second = this.second;
-            array[num2] = ((second != null) ? second.ToString() : null);
-            return string.Format(null, text, array);
+            return string.Format(null, Resources.StringTable.GetFirstText(), first?.ToString(), second?.ToString());
         }
 
         public T0 ReadFirst()
@@ -69,7 +61,7 @@ namespace Clustering
         public override bool Equals(object value)
         {
             var other = value as Couple<T0, T1>;
-            return (object)this == (object)other || (other != null && System.Collections.Generic.EqualityComparer<T0>.Default.Equals(left, other.left)) && System.Collections.Generic.EqualityComparer<T1>.Default.Equals(right, other.right);
+            return this == other || (other != null && System.Collections.Generic.EqualityComparer<T0>.Default.Equals(left, other.left)) && System.Collections.Generic.EqualityComparer<T1>.Default.Equals(right, other.right);
         }
 
         [DebuggerHidden]
@@ -81,15 +73,7 @@ namespace Clustering
         [DebuggerHidden]
         public override string ToString()
         {
-            var text = Resources.StringTable.GetSecondText();
-            var array = new object[2];
-            int num = 0;
-            T0 left = this.left;
-            array[num] = ((left != null) ? left.ToString() : null);
-            int num2 = 1;
-            T1 right = this.right;
-            array[num2] = ((right != null) ? right.ToString() : null);
-            return string.Format(null, text, array);
+            return string.Format(null, Resources.StringTable.GetSecondText(), left?.ToString(), right?.ToString());
         }
 
         public T0 ReadLeft()
@@ -114,19 +98,16 @@ namespace Clustering
     {
         internal static Rhino.Geometry.Point3d Centroid(Rhino.Geometry.Point3d[] points)
         {
-            double num = 0.0;
-            double num2 = 0.0;
-            double num3 = 0.0;
+            double sumX = 0.0;
+            double sumY = 0.0;
+            double sumZ = 0.0;
             foreach (Rhino.Geometry.Point3d point3d in points)
             {
-                num += point3d.X;
-                num2 += point3d.Y;
-                num3 += point3d.Z;
+                sumX += point3d.X;
+                sumY += point3d.Y;
+                sumZ += point3d.Z;
             }
-            double num4 = num / points.Length;
-            double num5 = num2 / points.Length;
-            double num6 = num3 / points.Length;
-            return new Rhino.Geometry.Point3d(num4, num5, num6);
+            return new Rhino.Geometry.Point3d(sumX / points.Length, sumY / points.Length, sumZ / points.Length);
         }
     }
 }

@@ -295,11 +295,11 @@ namespace
             }
 
             var xAxisPoint = points[xAxisPointIndex];
-            var s = new Rhino.Geometry.Line(originPoint, xAxisPoint);
+            var xAxis = new Rhino.Geometry.Line(originPoint, xAxisPoint);
             for (int i = xAxisPointIndex + 1; i < points.Length; i++)
             {
                 Point3d testPoint = points[i];
-                if (!s.ClosestPoint(testPoint, false).EpsilonEquals(testPoint, Globals.absoluteTolerance))
+                if (!xAxis.ClosestPoint(testPoint, false).EpsilonEquals(testPoint, Globals.absoluteTolerance))
                 {
                     return new Rhino.Geometry.Plane(originPoint, xAxisPoint, testPoint);
                 }
@@ -472,7 +472,7 @@ namespace
                                     2
                                 ];
                 double
-                    d2Z
+                    descriptor2Elevation
                         =
                             descriptor2
                                 [
@@ -484,7 +484,7 @@ namespace
                     if (!Common.
                             EqualDoubles(
                                 descriptor1Elevation,
-                                -d2Z,
+                                -descriptor2Elevation,
                                 absoluteTolerance))
                     {
                         return new Match();
@@ -495,7 +495,7 @@ namespace
                     if (!Common.
                             EqualDoubles(
                                 descriptor1Elevation,
-                                d2Z,
+                                descriptor2Elevation,
                                 absoluteTolerance)
                         )
                     {

@@ -30,7 +30,7 @@ namespace Chonk.Diff
             var uncheckedInInitiallyExternal = idsExternal.Count;
             var uncheckedInInitiallyCurrent = idsInternal.Count;
 
-            this.ids = idsInternal.Intersect(idsExternal).Select(g => g).ToHashSet();
+            this.ids = idsInternal.Intersect(idsExternal).ToHashSet();
 
             idsInternal.ExceptWith(this.ids);
             idsExternal.ExceptWith(this.ids);
@@ -55,7 +55,7 @@ namespace Chonk.Diff
 
             this.ClassifyOneToOneClusters(clusterClassifier.ClustersWithBothObjects);
 
-            this.SeperateAndClassifyClustersByDescriptorByThreading(clusterClassifier.NonMatchingClusters);
+            this.SeparateAndClassifyClustersByDescriptor(clusterClassifier.NonMatchingClusters);
 
             this.Diff.UnCheckedInExternal = uncheckedInInitiallyExternal - documentGeometriesExternal.Length;
             this.Diff.UnCheckedInCurrent = uncheckedInInitiallyCurrent - documentGeometriesInternal.Length;
@@ -78,7 +78,7 @@ namespace Chonk.Diff
             }
         }
 
-        private void SeperateAndClassifyClustersByDescriptorByThreading(List<ClusterByDescriptor> clustersByDescriptor)
+        private void SeparateAndClassifyClustersByDescriptor(List<ClusterByDescriptor> clustersByDescriptor)
         {
             List<GeometryPair> clusterOfClustersByDescriptorCrossed = new List<GeometryPair>();
 
@@ -119,7 +119,7 @@ namespace Chonk.Diff
                     {
                         var documentGeometryInternalFixed = documentGeometriesInternalFixed[indexDocumentGeometryInternalFixed];
 
-                        if (IsSameId(documentGeometryExternalFixed, documentGeometryInternalFixed))
+                        if (IsInSamePlace(documentGeometryExternalFixed, documentGeometryInternalFixed))
                         {
                             this.Diff.UnChanged.Add(documentGeometryExternalFixed.Id);
                             this.Diff.UnChanged.Add(documentGeometryInternalFixed.Id);
@@ -161,7 +161,7 @@ namespace Chonk.Diff
                 return null;
             }
 
-            if (Math.Max(documentGeometriesExternalFixed.Count, documentGeometriesInternalFixed.Count) > 1000 || documentGeometriesExternalFixed.Any(g => g is DocumentGeometryPoint) || documentGeometriesInternalFixed.Any(g => g is DocumentGeometryPoint))
+            if (Math.Max(documentGeometriesExternalFixed.Count, documentGeometriesInternalFixed.Count) > Globals.maxGroupSizeDiff || documentGeometriesExternalFixed.Any(g => g is DocumentGeometryPoint) || documentGeometriesInternalFixed.Any(g => g is DocumentGeometryPoint))
             {
                 this.Diff.Removed.AddRange(documentGeometriesExternalFixed.Select(g => g.Id));
                 this.Diff.Added.AddRange(documentGeometriesInternalFixed.Select(g => g.Id));
@@ -199,25 +199,25 @@ namespace Chonk.Diff
         /// <param name="documentGeometryB"></param>
         public void AddOneToOneCluster(IDocumentGeometry documentGeometryA, IDocumentGeometry documentGeometryB)
         {
-            if (IsSameId(documentGeometryA, documentGeometryB))
+            if (IsInSamePlace(documentGeometryA, documentGeometryB))
             {
                 this.Diff.UnChanged.AddRange(new Guid[] { documentGeometryA.Id, documentGeometryB.Id });
 
                 return;
             }
 
-            var transformExokMatrix = TransformByDescriptorPoints(documentGeometryA, documentGeometryB);
-            var transformExok = new DiffTransform(documentGeometryA.Id, documentGeometryB.Id, transformExokMatrix);
+            var transformMatrix = TransformByDescriptorPoints(documentGeometryA, documentGeometryB);
+            var diffTransform = new DiffTransform(documentGeometryA.Id, documentGeometryB.Id, transformMatrix);
 
             if (documentGeometryA.EqualsIsometrically(documentGeometryB).Same)
             {
                 if (documentGeometryA.Id == documentGeometryB.Id)
                 {
-                    this.Diff.IsometricallyTransformed.Add(transformExok);
+                    this.Diff.IsometricallyTransformed.Add(diffTransform);
                 }
                 else
                 {
-                    this.Diff.InferredIsometricallyTransformed.Add(transformExok);
+                    this.Diff.InferredIsometricallyTransformed.Add(diffTransform);
                 }
 
                 return;
@@ -227,22 +227,22 @@ namespace Chonk.Diff
 
             if (resultUniform.Same)
             {
-                transformExokMatrix = TransformByScaleByDescriptorPoints(documentGeometryA, documentGeometryB, 1.0 / resultUniform.Scale);
-                transformExok = new DiffTransform(documentGeometryA.Id, documentGeometryB.Id, transformExokMatrix);
+                transformMatrix = TransformByScaleByDescriptorPoints(documentGeometryA, documentGeometryB, 1.0 / resultUniform.Scale);
+                diffTransform = new DiffTransform(documentGeometryA.Id, documentGeometryB.Id, transformMatrix);
 
                 if (documentGeometryA.Id == documentGeometryB.Id)
                 {
-                    this.Diff.UniformlyScaledTransformed.Add(transformExok);
+                    this.Diff.UniformlyScaledTransformed.Add(diffTransform);
                 }
                 else
                 {
-                    this.Diff.InferredUniformlyScaledTransformed.Add(transformExok);
+                    this.Diff.InferredUniformlyScaledTransformed.Add(diffTransform);
                 }
 
                 return;
             }
 
-            this.Diff.Changed.Add(transformExok);
+            this.Diff.Changed.Add(diffTransform);
         }
 
         /// <summary>
@@ -254,10 +254,10 @@ namespace Chonk.Diff
         /// <param name="documentGeometryInternal"></param>
         private void TransformIsKnownAsIsometricallyTransformed(IDocumentGeometry documentGeometryExternal, IDocumentGeometry documentGeometryInternal)
         {
-            var transformExokMatrix = TransformByDescriptorPoints(documentGeometryExternal, documentGeometryInternal);
-            var transformExok = new DiffTransform(documentGeometryExternal.Id, documentGeometryInternal.Id, transformExokMatrix);
+            var transformMatrix = TransformByDescriptorPoints(documentGeometryExternal, documentGeometryInternal);
+            var diffTransform = new DiffTransform(documentGeometryExternal.Id, documentGeometryInternal.Id, transformMatrix);
 
-            this.Diff.InferredIsometricallyTransformed.Add(transformExok);
+            this.Diff.InferredIsometricallyTransformed.Add(diffTransform);
         }
 
         /// <summary>
@@ -268,10 +268,8 @@ namespace Chonk.Diff
         /// <returns></returns>
         private static Transform TransformByDescriptorPoints(IDocumentGeometry documentGeometryA, IDocumentGeometry documentGeometryB)
         {
-            bool isPlanarA;
-            var documentGeometryPlane = ShapeBuilder.FitPlane(documentGeometryA.DescriptorPoints, out isPlanarA);
-            bool isPlanarB;
-            var documentGeometryPlaneB = ShapeBuilder.FitPlane(documentGeometryB.DescriptorPoints, out isPlanarB);
+            var documentGeometryPlane = ShapeBuilder.FitPlane(documentGeometryA.DescriptorPoints, out _);
+            var documentGeometryPlaneB = ShapeBuilder.FitPlane(documentGeometryB.DescriptorPoints, out _);
 
             return Transform.PlaneToPlane(documentGeometryPlane, documentGeometryPlaneB);
         }
@@ -285,10 +283,8 @@ namespace Chonk.Diff
         /// <returns></returns>
         private static Transform TransformByScaleByDescriptorPoints(IDocumentGeometry documentGeometryA, IDocumentGeometry documentGeometryB, double factor)
         {
-            bool isPlanarA;
-            var documentGeometryPlane = ShapeBuilder.FitPlane(documentGeometryA.DescriptorPoints, out isPlanarA);
-            bool isPlanarB;
-            var documentGeometryPlaneB = ShapeBuilder.FitPlane(documentGeometryB.DescriptorPoints, out isPlanarB);
+            var documentGeometryPlane = ShapeBuilder.FitPlane(documentGeometryA.DescriptorPoints, out _);
+            var documentGeometryPlaneB = ShapeBuilder.FitPlane(documentGeometryB.DescriptorPoints, out _);
 
             var transformScale = Transform.Scale(documentGeometryPlaneB.Origin, factor);
             var transformPlaneToPlane = Transform.PlaneToPlane(documentGeometryPlane, documentGeometryPlaneB);
@@ -302,7 +298,7 @@ namespace Chonk.Diff
         /// <param name="documentGeometryExternal"></param>
         /// <param name="documentGeometryInternal"></param>
         /// <returns></returns>
-        private static bool IsSameId(IDocumentGeometry documentGeometryExternal, IDocumentGeometry documentGeometryInternal)
+        private static bool IsInSamePlace(IDocumentGeometry documentGeometryExternal, IDocumentGeometry documentGeometryInternal)
         {
             for (int index = 0; index < documentGeometryExternal.DescriptorPoints.Length; index++)
             {

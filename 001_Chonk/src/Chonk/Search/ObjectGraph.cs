@@ -79,9 +79,9 @@ namespace Chonk.Search
         }
         private static double[] edgeVector(GeometryIndex from, GeometryIndex to)
         {
-            var fnt = from.GetGeometry().DescriptorPoints;
-            var sndt = to.GetGeometry().DescriptorPoints;
-            return  DistanceCalculator.ComputeDistances(from.GetIndex() < to.GetIndex() ? Common.ConcatenateArrays(fnt, sndt) : Common.ConcatenateArrays(sndt, fnt));
+            var fromPoints = from.GetGeometry().DescriptorPoints;
+            var toPoints = to.GetGeometry().DescriptorPoints;
+            return  DistanceCalculator.ComputeDistances(from.GetIndex() < to.GetIndex() ? Common.ConcatenateArrays(fromPoints, toPoints) : Common.ConcatenateArrays(toPoints, fromPoints));
         }
 
         private void joinEnds()
@@ -92,26 +92,26 @@ namespace Chonk.Search
             int groupNumber = 0;
             foreach (var edgeGroup in edgeGroups)
             {
-                Dictionary<double, List<EnrichedEdge<SearchEdge>>> filter1 = new Dictionary<double, List<EnrichedEdge<SearchEdge>>>();
+                Dictionary<double, List<EnrichedEdge<SearchEdge>>> edgesByDistance = new Dictionary<double, List<EnrichedEdge<SearchEdge>>>();
                 foreach (var edge in edgeGroup)
                 {
                     var foundLabel = false;
 
-                    foreach (var item in filter1)
+                    foreach (var item in edgesByDistance)
                     {
                         if (Common.EqualDoubles(item.Key, edge.Data.Distance, Globals.absoluteTolerance))
                         {
-                            filter1[item.Key].Add(edge);
+                            edgesByDistance[item.Key].Add(edge);
                             foundLabel = true;
                             break;
                         }
 
                     }
                     if (!foundLabel)
-                        filter1[edge.Data.Distance] = Common.ListFromSingleElement(edge);
+                        edgesByDistance[edge.Data.Distance] = Common.ListFromSingleElement(edge);
                 }
-                Common.RemoveAll(filter1, x => x.Count == 1);
-                foreach (var set in filter1)
+                Common.RemoveAll(edgesByDistance, x => x.Count == 1);
+                foreach (var set in edgesByDistance)
                 {
                     foreach (var subEdge in set.Value)
                     {
@@ -135,11 +135,11 @@ namespace Chonk.Search
         private void setEdgeNumber(int max, int i)
         {
             var edge = Graph.Edges[i];
-            var cNum = Graph.Nodes[edge.From].GetIndex();
-            var tNum = Graph.Nodes[edge.To].GetIndex();
+            var fromIndex = Graph.Nodes[edge.From].GetIndex();
+            var toIndex = Graph.Nodes[edge.To].GetIndex();
 
-            var newNode = cNum <= tNum ? (cNum * max + tNum) : ((tNum * max) + cNum);
-            Graph.Edges[i].Data.Key = newNode;
+            var key = fromIndex <= toIndex ? (fromIndex * max + toIndex) : ((toIndex * max) + fromIndex);
+            Graph.Edges[i].Data.Key = key;
         }
 
     }
