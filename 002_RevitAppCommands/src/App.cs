@@ -43,11 +43,6 @@ public class App : IExternalApplication
         a.RegisterDockablePane(DockablePaneIdProvider.PaneId, "Chonk", paneProvider);
     }
 
-    public static DockablePane.DockablePane GetDockableWindow()
-    {
-        return paneProvider?.GetControl();
-    }
-
     public static DockablePane.DockablePane GetDockablePane()
     {
         return paneProvider?.GetControl();
@@ -73,7 +68,7 @@ public class App : IExternalApplication
             }
             
             // Get dockable window instance
-            var window = GetDockableWindow();
+            var window = GetDockablePane();
             if (window != null)
             {
                 // Update feedback display

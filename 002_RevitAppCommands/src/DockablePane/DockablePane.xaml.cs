@@ -473,10 +473,10 @@ namespace ChonkRevit2026.DockablePane
                 allGeometries2[j].External = true;
 
             Classifier classifier = new Classifier();
-            var ItemsIDS = allElementIds1.Select(id => ConversionElementId.ToGuid(id)).ToHashSet();
-            var Items2IDS = allElementIds2.Select(id => ConversionElementId.ToGuid(id)).ToHashSet();
+            var allIds1 = allElementIds1.Select(id => ConversionElementId.ToGuid(id)).ToHashSet();
+            var allIds2 = allElementIds2.Select(id => ConversionElementId.ToGuid(id)).ToHashSet();
 
-            return classifier.Run(allGeometries2.ToArray(), allGeometries1.ToArray(), Items2IDS, ItemsIDS);
+            return classifier.Run(allGeometries2.ToArray(), allGeometries1.ToArray(), allIds2, allIds1);
         }
 
         /// <summary>
@@ -553,7 +553,7 @@ namespace ChonkRevit2026.DockablePane
         private void ClearComparisonHighlights(View targetView)
         {
             // Create a list to store invalid IDs
-            List<ElementId> validIds = new List<ElementId>();
+            List<ElementId> invalidIds = new List<ElementId>();
             Document doc = targetView.Document;
 
             // Check which elements still exist
@@ -569,18 +569,18 @@ namespace ChonkRevit2026.DockablePane
                     else
                     {
                         // Element no longer exists, add to list for removal
-                        validIds.Add(elementId);
+                        invalidIds.Add(elementId);
                     }
                 }
                 catch
                 {
                     // If there's any exception, treat as invalid element
-                    validIds.Add(elementId);
+                    invalidIds.Add(elementId);
                 }
             }
 
             // Remove invalid element IDs
-            foreach (ElementId id in validIds)
+            foreach (ElementId id in invalidIds)
             {
                 comparisonHighlightedIds.Remove(id);
             }
