@@ -63,8 +63,8 @@ public static class ConversionFamilyInstance
         if (familyInstance == null)
             return false;
         var superComponent = familyInstance;
-        while (superComponent.SuperComponent is FamilyInstance familyInstance1)
-            superComponent = familyInstance1;
+        while (superComponent.SuperComponent is FamilyInstance parentInstance)
+            superComponent = parentInstance;
         return superComponent.Mirrored;
     }
 }

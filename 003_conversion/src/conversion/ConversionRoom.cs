@@ -54,14 +54,14 @@ public class ConversionRoom
             ? allLines.Max(l => l.Length) / allLines.Min(l => l.Length)
             : 1;
 
-        string avgLength = ratioLength.ToString("F2");
+        string ratioLengthText = ratioLength.ToString("F2");
 
         data.Data = new Dictionary<string, string>
         {
             { "Name", nameRoom },
             { "Polygon Count", numOfPolylines },
             { "Segment Count", numOfSegments.ToString() },
-            { "Segment Length Ratio", avgLength }
+            { "Segment Length Ratio", ratioLengthText }
         };
 
         return data;
@@ -69,11 +69,11 @@ public class ConversionRoom
 
     private static Polyline ToRhino3dmPolyline(IList<BoundarySegment> boundary)
     {
-        var l = boundary.Select(segment =>
+        var points = boundary.Select(segment =>
             Utils.ToRhino3dmPoint(segment.GetCurve().GetEndPoint(0))).ToList();
-        if (l.Count > 0)
-            if (!l[0].Equals(l[^1]))
-                l.Add(l[0]);
-        return new Polyline(l);
+        if (points.Count > 0)
+            if (!points[0].Equals(points[^1]))
+                points.Add(points[0]);
+        return new Polyline(points);
     }
 }
