@@ -8,13 +8,13 @@ namespace Chonk.DocumentGeometries
 {
   public class DocumentGeometryBlockInstance : DocumentGeometryBase
   {
-    private readonly Clustering.DescriptorShape _Hash;
+    private readonly Clustering.DescriptorShape _Shape;
     private readonly string _InstanceDefinitionName;
 
     public DocumentGeometryBlockInstance(Point3d[] descriptorPoints, Guid id, string instanceDefinitionName) :
       base(descriptorPoints, id) 
     {
-      _Hash = Clustering.ShapeBuilder.CreateFromPoints(descriptorPoints);
+      _Shape = Clustering.ShapeBuilder.CreateFromPoints(descriptorPoints);
       _InstanceDefinitionName = instanceDefinitionName;
     }
 
@@ -38,7 +38,7 @@ namespace Chonk.DocumentGeometries
       if (_InstanceDefinitionName.Equals(b._InstanceDefinitionName) == false)
         return new Match();
 
-      return equalsIsometricallyOrUniformallyScaled(_Hash, b._Hash);
+      return equalsIsometricallyOrUniformallyScaled(_Shape, b._Shape);
     }
   }
 }

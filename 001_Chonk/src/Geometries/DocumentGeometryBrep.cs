@@ -10,7 +10,7 @@ namespace Chonk.DocumentGeometries
 {
   public class DocumentGeometryBrep : DocumentGeometryBase
   {
-    private readonly Clustering.DescriptorShape _Hash;
+    private readonly Clustering.DescriptorShape _Shape;
     private readonly GeometryType[][] _GeometryTypesEdges;
 
 
@@ -18,7 +18,7 @@ namespace Chonk.DocumentGeometries
       base(descriptorPoints, id) 
     {
       _GeometryTypesEdges = geometryTypesEdges;
-      _Hash = Clustering.ShapeBuilder.CreateFromPoints(descriptorPoints);
+      _Shape = Clustering.ShapeBuilder.CreateFromPoints(descriptorPoints);
     }
 
     public override Match EqualsIsometrically(IDocumentGeometry other)
@@ -43,7 +43,7 @@ namespace Chonk.DocumentGeometries
       if (_AreEqualWhenFlat(b._GeometryTypesEdges) == false)
         return new Match();
 
-      return equalsIsometricallyOrUniformallyScaled(_Hash, b._Hash);
+      return equalsIsometricallyOrUniformallyScaled(_Shape, b._Shape);
     }
 
 

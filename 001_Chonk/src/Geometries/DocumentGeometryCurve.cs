@@ -9,7 +9,7 @@ namespace Chonk.DocumentGeometries
 {
   public class DocumentGeometryCurve : DocumentGeometryBase
   {
-    private readonly Clustering.DescriptorShape _Hash;
+    private readonly Clustering.DescriptorShape _Shape;
     private readonly GeometryType[] _GeometryTypes;
     private readonly bool _IsClosed;
 
@@ -17,7 +17,7 @@ namespace Chonk.DocumentGeometries
     public DocumentGeometryCurve(Point3d[] descriptorPoints, Guid id, GeometryType[] geometryTypes, bool isClosed) :
       base(descriptorPoints, id) 
     {
-      _Hash = Clustering.ShapeBuilder.CreateFromPoints(descriptorPoints);
+      _Shape = Clustering.ShapeBuilder.CreateFromPoints(descriptorPoints);
       _GeometryTypes = geometryTypes;
       _IsClosed = isClosed;
     }
@@ -58,7 +58,7 @@ namespace Chonk.DocumentGeometries
           return new Match();
       }
 
-      return equalsIsometricallyOrUniformallyScaled(_Hash, b._Hash);
+      return equalsIsometricallyOrUniformallyScaled(_Shape, b._Shape);
     }
   }
 }

@@ -9,14 +9,14 @@ namespace Chonk.DocumentGeometries
 {
   public class DocumentGeometryHatch : DocumentGeometryBase
   {
-    private readonly Clustering.DescriptorShape _Hash;
+    private readonly Clustering.DescriptorShape _Shape;
     private readonly GeometryType[] _GeometryTypes;
 
     public DocumentGeometryHatch(Point3d[] descriptorPoints, Guid id, GeometryType[] geometryTypes) :
       base(descriptorPoints, id) 
     {
       _GeometryTypes = geometryTypes;
-      _Hash = Clustering.ShapeBuilder.CreateFromPlanarPoints(descriptorPoints);
+      _Shape = Clustering.ShapeBuilder.CreateFromPlanarPoints(descriptorPoints);
     }
 
     public override Match EqualsIsometrically(IDocumentGeometry other)
@@ -42,7 +42,7 @@ namespace Chonk.DocumentGeometries
       if (_GeometryTypes.SequenceEqual(b._GeometryTypes) == false)
         return new Match();
 
-      return equalsIsometricallyOrUniformallyScaled(_Hash, b._Hash);
+      return equalsIsometricallyOrUniformallyScaled(_Shape, b._Shape);
     }
 
 

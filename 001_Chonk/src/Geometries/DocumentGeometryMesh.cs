@@ -8,12 +8,12 @@ namespace Chonk.DocumentGeometries
 {
   public class DocumentGeometryMesh : DocumentGeometryBase
   {
-    private readonly Clustering.DescriptorShape _Hash;
+    private readonly Clustering.DescriptorShape _Shape;
 
     public DocumentGeometryMesh(Point3d[] descriptorPoints, Guid id) :
       base(descriptorPoints, id) 
     {
-      _Hash = Clustering.ShapeBuilder.CreateFromPoints(descriptorPoints);
+      _Shape = Clustering.ShapeBuilder.CreateFromPoints(descriptorPoints);
     }
 
     public override Match EqualsIsometrically(IDocumentGeometry other)
@@ -36,7 +36,7 @@ namespace Chonk.DocumentGeometries
 
       var b = (DocumentGeometryMesh)a;
 
-      return equalsIsometricallyOrUniformallyScaled(_Hash, b._Hash);
+      return equalsIsometricallyOrUniformallyScaled(_Shape, b._Shape);
     }
   }
 }

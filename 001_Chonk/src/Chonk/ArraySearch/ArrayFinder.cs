@@ -21,33 +21,33 @@ namespace Chonk.ArraySearch
 
             // Check if we can find a line
             if (geometryCount < 2) {
-                // Can not find array      with less than two elements.
+                // Can not find array with less than two elements.
                 return null;
             }
 
             // Check if all the descriptors are the same
             // if not, exit()
-            ClusterByDescriptorCreator creator = new ClusterByDescriptorCreator(documentGeometries, documentGeometries.Select(b => b.Id));
+            ClusterByDescriptorCreator creator = new ClusterByDescriptorCreator(documentGeometries, documentGeometries.Select(geometry => geometry.Id));
             if (creator.ClustersByDescriptor.Count > 1) {
                 // descriptors are not the same
                 return null;
             }
 
             // We're only interested in their first descriptor
-            Point3d[] descriptorPoints = documentGeometries.Select(b => b.DescriptorPoints[0]).ToArray();
+            Point3d[] descriptorPoints = documentGeometries.Select(geometry => geometry.DescriptorPoints[0]).ToArray();
 
             // get a line and parameters which will preserve the order
             Line line = new Line(descriptorPoints[0], descriptorPoints[1]);
-            double[] parameter = descriptorPoints.Select(b => line.ClosestParameter(b)).ToArray();
+            double[] parameter = descriptorPoints.Select(point => line.ClosestParameter(point)).ToArray();
 
             // if every point lies on the line at its closest parameter then all points are in line
             // if any error is too large there are no lines
-            if (Enumerable.Range(0, parameter.Length).Select(b => line.PointAt(parameter[b]).DistanceTo(descriptorPoints[b])).Any(b => b > Globals.absoluteTolerance)) {
+            if (Enumerable.Range(0, parameter.Length).Select(i => line.PointAt(parameter[i]).DistanceTo(descriptorPoints[i])).Any(distance => distance > Globals.absoluteTolerance)) {
                 return null;
             }
 
             // sorting the points so we know order
-            int[] orderedIndex = parameter.Select((p, b) => new { p, b }).OrderBy(b => b.p).Select(b => b.b).ToArray();
+            int[] orderedIndex = parameter.Select((p, index) => new { p, index }).OrderBy(pair => pair.p).Select(pair => pair.index).ToArray();
 
             // find translation from first point to last point
             // get the last index - first index, we can source descriptor point or IDocumentGeometries.

@@ -208,16 +208,16 @@ namespace Chonk.GroupingByDescriptor
                 ] accepted)
         {
             for
-                (var firstIteration = 0;
-                 firstIteration <
+                (var acceptedIndex = 0;
+                 acceptedIndex <
                  accepted
                      .Length;
-                 firstIteration++)
+                 acceptedIndex++)
             {
                 var
                     geometryDocumentIndex
                         = accepted[
-                            firstIteration];
+                            acceptedIndex];
                 ClusterAssignment
                     geometryMatchStatus
                         =
