@@ -836,7 +836,7 @@ namespace ChonkRevit2026.DockablePane
             int selectedPosition = ThresholdToSliderPosition(value);
 
             // Update tick marks to show the selected state
-            SimilarityThresholdSlider.SelectionEnd = (double)selectedPosition;
+            SimilarityThresholdSlider.SelectionEnd = selectedPosition;
         }
 
         // Convenience methods for precise control buttons
