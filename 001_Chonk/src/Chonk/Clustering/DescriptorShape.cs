@@ -321,7 +321,7 @@ namespace
                                     ()
                                     [1
                                     ]
-                                * 3]
+                                * ShapeBuilder.CoordinatesPerPoint]
                             / other.
                               GetCoordinates
                               ()
@@ -331,7 +331,7 @@ namespace
                                       ()
                                       [1
                                       ]
-                                  * 3
+                                  * ShapeBuilder.CoordinatesPerPoint
                               ];
                     var
                         scaledCoordinates

@@ -15,7 +15,7 @@ namespace
         static class
         ShapeBuilder
     {
-        private const int CoordinatesPerPoint = 3;
+        internal const int CoordinatesPerPoint = 3;
 
         internal static DescriptorShape
             CreateFromPoints(Point3d[] points)

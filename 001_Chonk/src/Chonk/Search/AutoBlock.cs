@@ -27,11 +27,11 @@ namespace Chonk.Search
         public async Task Run(DocumentGeometries.IDocumentGeometry[] geometries, double searchDistance, CancellationToken cancellationToken, IProgress<int> progress) // WITH CANCELLATION TOKEN AND PROGRESS
         {
             var descriptorsCreator = new ClusterByDescriptorCreator(geometries);
-            progress.Report(1);
+            progress.Report(Clustering.TuningLimits.Smallest);
             if (cancellationToken.IsCancellationRequested) return;
 
             var objectGraph = new ObjectGraph(descriptorsCreator, searchDistance);
-            progress.Report(10);
+            progress.Report(Clustering.TuningLimits.Standard);
             if (cancellationToken.IsCancellationRequested) return;
 
             var searcher = new Searcher(objectGraph, progress);

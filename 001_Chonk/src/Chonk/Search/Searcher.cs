@@ -89,7 +89,7 @@ namespace Chonk.Search
 
         private void ReportProgress(int progress, int amount)
         {
-            this.progress?.Report((int)Math.Round(progress / (double)amount * 90) + 10);
+            this.progress?.Report((int)Math.Round(progress / (double)amount * TuningLimits.Largest) + TuningLimits.Standard);
         }
 
         private IEnumerable<Guid> FindProposal(ClusterGroup info)
