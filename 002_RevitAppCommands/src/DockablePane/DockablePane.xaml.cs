@@ -91,8 +91,9 @@ namespace ChonkRevit2026.DockablePane
 
         private void DockablePane_Unloaded(object sender, RoutedEventArgs e)
         {
-            // Clear highlights when pane is unloaded/closed
-            ClearAllHighlights();
+            // Clear highlights when pane is unloaded/closed, through the external event as this runs outside the API context
+            if (comparisonHighlightedIds.Count > 0)
+                clearHighlightsEvent.Raise();
         }
 
         private UIApplication GetUIApplication()
@@ -504,6 +505,11 @@ namespace ChonkRevit2026.DockablePane
             inferredIsometricOverride.SetProjectionLineWeight(4);
             inferredIsometricOverride.SetSurfaceTransparency(50);
 
+            OverrideGraphicSettings inferredScaledOverride = new OverrideGraphicSettings();
+            inferredScaledOverride.SetProjectionLineColor(new Autodesk.Revit.DB.Color(255, 165, 0)); // Orange
+            inferredScaledOverride.SetProjectionLineWeight(4);
+            inferredScaledOverride.SetSurfaceTransparency(50);
+
             // Highlight added elements
             foreach (ElementId elementId in addedElementIds)
             {
@@ -538,6 +544,20 @@ namespace ChonkRevit2026.DockablePane
                 try
                 {
                     activeView.SetElementOverrides(elementId, inferredIsometricOverride);
+                    comparisonHighlightedIds.Add(elementId);
+                }
+                catch
+                {
+                    // Element might not be in current view
+                }
+            }
+
+            // Highlight inferred scaled elements
+            foreach (ElementId elementId in inferredScaledElementIds)
+            {
+                try
+                {
+                    activeView.SetElementOverrides(elementId, inferredScaledOverride);
                     comparisonHighlightedIds.Add(elementId);
                 }
                 catch
